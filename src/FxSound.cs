@@ -6,7 +6,7 @@ using System.IO;
 
 namespace FxSound1
 {
-    class FxSound
+    public class FxSound
     {
         public static double vercheck = 0;
         public static double start_money = 0;
