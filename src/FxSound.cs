@@ -427,6 +427,7 @@ namespace FxSound1
                 }
                 else if (type == 1)
                 {
+                    player.Load(); // A bad path throws here, inside the try, not on the player's own thread
                     player.Play(); // 비동기 , Play하는 시간에 대한 쓰레드를 새로 생성하며 메인 쓰레드는 종료
                 }
 

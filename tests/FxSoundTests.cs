@@ -1,7 +1,10 @@
 using System;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Microsoft.CSharp;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -97,6 +100,26 @@ namespace FxSound1.Tests
             Assert.Equal(2 * (ALength + BLength), played.Length);
             Assert.Equal(2 * ALength, Count(played, 0x11));
             Assert.Equal(2 * BLength, Count(played, 0x22));
+        }
+
+        [Fact]
+        public void NonBlockingListSkipsABadPathAndPlaysTheRest()
+        {
+            // The test host outlives an exception that nothing catches on another thread, and a
+            // caller's process does not: so a caller of its own plays the list.
+            CompilerParameters options = new CompilerParameters(new[] { "FxSound.dll" }, "caller.exe");
+            options.GenerateExecutable = true;
+            CompilerResults built = new CSharpCodeProvider().CompileAssemblyFromSource(options,
+                "class Caller { static void Main() { FxSound1.FxSound.FxAdd1(11, 1, \"b.wav,missing.wav,a.wav\");"
+                + " System.Threading.Thread.Sleep(2000); System.GC.Collect(); System.GC.WaitForPendingFinalizers(); } }");
+            Assert.Empty(built.Errors);
+            Process caller = Process.Start(new ProcessStartInfo("mono", "caller.exe") { UseShellExecute = false });
+            Assert.True(caller.WaitForExit(20000));
+
+            Assert.Equal(0, caller.ExitCode);
+            byte[] played = Played();
+            Assert.Equal(ALength, Count(played, 0x11));
+            Assert.Equal(BLength, Count(played, 0x22));
         }
 
         [Fact]
