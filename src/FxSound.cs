@@ -30,6 +30,8 @@ namespace FxSound1
         public static string[] _사운드저장 = new string[48];
         public static int _시운드저장카운트 = 0;
 
+        public static object soundlock = new object();
+
         public static void FxAdd1(int type, int a , string s)
         {
             // The UTF-16 round trip leaves well-formed text unchanged, and a null s throws here on
@@ -319,7 +321,7 @@ namespace FxSound1
                 type = type - 10;
             }
 
-            if (li) //반환값이 있는 것 이전것 있으면 중단시물레이션 하기
+            if (li) lock (soundlock) //반환값이 있는 것 이전것 있으면 중단시물레이션 하기
             {
                 // Polls every 3000 ms while the file says "stop" or this process already holds the
                 // alert.
@@ -370,7 +372,8 @@ namespace FxSound1
 
 
                 // The flag and the file are both set, so this process and others see the alert as
-                // taken.
+                // taken. The lock keeps a second thread of this process from passing the check
+                // before they are.
                 soundstop = true; //소리스탑
                 FileWriter2(@"C:\FxPhone\Dll\sound.txt", "stop", false);//소리스탑
                 
@@ -381,12 +384,13 @@ namespace FxSound1
             {
                 int st = 0;
                 // Example: "a.wav,b.wav" plays a.wav then b.wav. The last piece runs to the end of
-                // s, so it keeps its final character. An empty s plays nothing.
+                // s, so it keeps its final character unless that is a comma. An empty s plays
+                // nothing.
                 for (int i = 0; i < s.Length; i++)
                 {
                     if ((s.Substring(i, 1).Equals(","))||(i==s.Length-1))
                     {
-                        if (i == s.Length - 1) playStart(type, s.Substring(st, i+1-st));
+                        if (i == s.Length - 1 && !s.Substring(i, 1).Equals(",")) playStart(type, s.Substring(st, i+1-st));
                         else playStart(type, s.Substring(st, i - st));
                         st = i + 1;
                     }

@@ -93,7 +93,8 @@ namespace FxSound1.Tests
         [Fact]
         public void BlockingListPlaysEachGoodFileTimesOverAndFreesTheHold()
         {
-            FxSound.FxAdd1(0, 2, "a.wav,missing.wav,b.wav");
+            // A trailing comma ends the list: b.wav still plays.
+            FxSound.FxAdd1(0, 2, "a.wav,missing.wav,b.wav,");
 
             // Each player hands its data on when collected, so the order in played.raw is not kept.
             byte[] played = PlayedWhenFree(2 * (ALength + BLength));
