@@ -272,7 +272,7 @@ namespace FxSound1
                 
 
             }
-            catch (Exception Ex)
+            catch (Exception)
             {
                 
             }
@@ -291,7 +291,7 @@ namespace FxSound1
                 rt = File.ReadAllLines(@"C:\FxPhone\Dll\sound.txt");    
                 s = rt[0];
             }
-            catch (Exception Ex)
+            catch (Exception)
             {
                 
             }
@@ -436,7 +436,7 @@ namespace FxSound1
                 }
 
             }
-            catch (Exception Ex)
+            catch (Exception)
             {
                               
             }
