@@ -88,7 +88,7 @@ namespace FxSound1
             if (_휴대폰메시지저장카운트 >= sc)
             {
                 _휴대폰메시지저장카운트 = 0;
-            };
+            }
 
             return true;
         }
@@ -121,7 +121,7 @@ namespace FxSound1
             if (_시운드저장카운트 >= sc)
             {
                 _시운드저장카운트 = 0;
-            };
+            }
 
             return true;
         }
