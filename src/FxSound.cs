@@ -284,12 +284,10 @@ namespace FxSound1
         /// </summary>
         public static string FileLead() // 파일
         {            
-            string[] rt;
             string s = "go";
             try
             {                
-                rt = File.ReadAllLines(@"C:\FxPhone\Dll\sound.txt");    
-                s = rt[0];
+                s = File.ReadAllLines(@"C:\FxPhone\Dll\sound.txt")[0];
             }
             catch (Exception)
             {
