@@ -32,13 +32,13 @@ namespace FxSound1
 
         public static object soundlock = new object();
 
-        public static void FxAdd1(int type, int a , string s)
+        public static void FxAdd1(int type, int times , string s)
         {
             // The UTF-16 round trip leaves well-formed text unchanged, and a null s throws here on
             // the caller's thread. Playback runs on its own thread, so this returns at once.
             byte[] bytes = Encoding.Unicode.GetBytes(s);
             s = Encoding.Unicode.GetString(bytes);
-            Thread t = new Thread(() => work(type, a , s));
+            Thread t = new Thread(() => work(type, times , s));
             t.Start();
         }
 
@@ -299,11 +299,11 @@ namespace FxSound1
         }
 
         /// <summary>
-        /// Plays each comma-separated sound path in s, a times over. A type below 10 waits for the
+        /// Plays each comma-separated sound path in s, <paramref name="times"/> times over. A type below 10 waits for the
         /// shared status file and holds it while playing; 10 or more skips that and plays as type -
         /// 10. Only a final type of 0 (blocking) or 1 (non-blocking) makes any sound.
         /// </summary>
-        public static void work(int type, int a, string s)
+        public static void work(int type, int times, string s)
         {
             String ss = FileLead();
             int sw_s = 0;
@@ -378,7 +378,7 @@ namespace FxSound1
             }
 
 
-            for (int m = 1; m <= a; m++)
+            for (int m = 1; m <= times; m++)
             {
                 int st = 0;
                 // Example: "a.wav,b.wav" plays a.wav then b.wav. The last piece runs to the end of
