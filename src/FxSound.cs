@@ -308,18 +308,18 @@ namespace FxSound1
             String ss = FileLead();
             int sw_s = 0;
             int delta_s = 3000;
-            bool li = false;            
+            bool hold = false;            
 
             if (type < 10)
             {
-                li = true; //반환값 있는것은 앞에 있는 플레이 중단하기 위함
+                hold = true; //반환값 있는것은 앞에 있는 플레이 중단하기 위함
             }
             else
             {
                 type = type - 10;
             }
 
-            if (li) lock (soundlock) //반환값이 있는 것 이전것 있으면 중단시물레이션 하기
+            if (hold) lock (soundlock) //반환값이 있는 것 이전것 있으면 중단시물레이션 하기
             {
                 // Polls every 3000 ms while the file says "stop" or this process already holds the
                 // alert.
@@ -396,7 +396,7 @@ namespace FxSound1
 
                 // Checked only between repetitions, so the current round of files finishes first.
                 // The flag is left set here.
-                if (li && soundreturn) //반환값이 있는 것 이전것 있으면 중단시물레이션 하기
+                if (hold && soundreturn) //반환값이 있는 것 이전것 있으면 중단시물레이션 하기
                 {                    
                     break;
                 }
@@ -404,7 +404,7 @@ namespace FxSound1
 
             // Releases the hold even when the loop broke early, so later alerts are not left
             // waiting.
-            if (li) //반환값이 있는 것 이전것 있으면 중단시물레이션 하기
+            if (hold) //반환값이 있는 것 이전것 있으면 중단시물레이션 하기
             {
                 Thread.Sleep(1000);
                 soundstop = false;                
