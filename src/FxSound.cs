@@ -52,9 +52,9 @@ namespace FxSound1
             return start_money;
         }
         
-        public static void Setstart_money(double xx)
+        public static void Setstart_money(double value)
         {
-            start_money = xx;
+            start_money = value;
         }
 
 
@@ -137,9 +137,9 @@ namespace FxSound1
             return login;
         }
 
-        public static void Setlogin(Boolean cnt)
+        public static void Setlogin(Boolean value)
         {            
-            login = cnt;
+            login = value;
         }
 
         public static Boolean Getmemberlogin()
@@ -147,9 +147,9 @@ namespace FxSound1
             return memberlogin;
         }
 
-        public static void Setlmemberogin(Boolean cnt)
+        public static void Setlmemberogin(Boolean value)
         {
-            memberlogin = cnt;
+            memberlogin = value;
         }
 
         public static double Getvercheck()
@@ -157,9 +157,9 @@ namespace FxSound1
             return vercheck;
         }
 
-        public static void Setvercheck(double cnt)
+        public static void Setvercheck(double value)
         {
-            vercheck = cnt;
+            vercheck = value;
         }
 
         /// <summary>
@@ -237,9 +237,9 @@ namespace FxSound1
             return 0;
         }
 
-        public static void Setsoundreturn(Boolean cnt)
+        public static void Setsoundreturn(Boolean value)
         {        
-            soundreturn = cnt;
+            soundreturn = value;
         }
 
         /// <summary>
