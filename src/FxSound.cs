@@ -388,7 +388,7 @@ namespace FxSound1
                 {
                     if ((s.Substring(i, 1).Equals(","))||(i==s.Length-1))
                     {
-                        if (i == s.Length - 1 && !s.Substring(i, 1).Equals(",")) playStart(type, s.Substring(st, i+1-st));
+                        if (!s.Substring(i, 1).Equals(",")) playStart(type, s.Substring(st, i+1-st));
                         else playStart(type, s.Substring(st, i - st));
                         st = i + 1;
                     }
